@@ -7,6 +7,7 @@ using System.Threading;
 
 using PCO_CONVERT;
 using SYSALIO;
+using TALTAVIA;
 
 namespace CSharpDemo
 {
@@ -49,7 +50,7 @@ namespace CSharpDemo
         private System.Windows.Forms.HScrollBar hScrollBar1;
         private System.ComponentModel.IContainer components = null;
 
-        private SYSALIO.PCOBuffer pcobuf; 
+        private TALTAVIA.SYSALIOBuffer pcobuf; 
         private SYSALIO.PCODialog pcodiacam;
         private PCO_CONVERT.PCOConvert pcoconv;
 
@@ -102,7 +103,7 @@ namespace CSharpDemo
         }
 
          
-        private PCOCamera pcocam = new PCOCamera();
+        private SYSALIOCamera pcocam = new SYSALIOCamera();
 
         //Construct
         public Form1()
@@ -444,7 +445,7 @@ namespace CSharpDemo
                     {
                         // The buffer is created only after a successful arm, on the open camera's
                         // handle.
-                        pcobuf = new SYSALIO.PCOBuffer(pcocam.cameraHandle);
+                        pcobuf = new TALTAVIA.SYSALIOBuffer(pcocam.cameraHandle);
 
                         Adjust_Buffersize();                  // allocate capture buffer according to maximum CCD ROI (resolution) or ROI given in dialog
 
@@ -923,14 +924,14 @@ namespace CSharpDemo
             // frames. For example, 1000 ms plus a 500 ms exposure waits 1500 ms.
             int res_time = grab_timeout + pcocam.Exptime_ms;
 
-            PCOBuffer[] pcobufs = new PCOBuffer[ringbuffer_size];
+            SYSALIOBuffer[] pcobufs = new SYSALIOBuffer[ringbuffer_size];
             // The array has one slot more than the ring. The last entry is thread_stop, so WaitAny
             // wakes at once on a stop request instead of waiting out res_time.
             WaitHandle[] waith = new WaitHandle[ringbuffer_size + 1];
 
             for (int i = 0; i < ringbuffer_size; i++)
             {
-                pcobufs[i] = new PCOBuffer(pcocam.cameraHandle);
+                pcobufs[i] = new SYSALIOBuffer(pcocam.cameraHandle);
                 res = pcobufs[i].Allocate();
                 if (res != 0)
                 {
