@@ -77,11 +77,7 @@ namespace PCO_CONVERT
        private Int32 height;
        private Int32 dlgpos_x;
        private Int32 dlgpos_y;
-       /// <summary>
-       /// This handle is static, so every instance shares it. CreateBW or Close on any instance
-       /// deletes the handle the other instances are using.
-       /// </summary>
-       private static IntPtr bw_Handle = IntPtr.Zero;
+       private IntPtr bw_Handle = IntPtr.Zero;
        private IntPtr bwdlg_Handle = IntPtr.Zero;
        private IntPtr color_Handle = IntPtr.Zero;
        private IntPtr coldlg_Handle = IntPtr.Zero;

@@ -17,9 +17,8 @@ namespace SYSALIO
         public const int SC_DESC_HORZTAB_NUM = 4;
 
         /// <summary>
-        /// Indexed by the cam_typ number. Entries 6 and 7 share a name, so this table does not line
-        /// up one-to-one with the constants below: LONGEXPQE (7) maps to "Long Exposure special"
-        /// and FASTEXPQE (8) maps to "Long Exposure QE".
+        /// Indexed by the cam_typ number, so each constant below (NOCAM 0 to FASTEXPQE 8) gives its
+        /// own name.
         /// </summary>
         public static string[] CAMTYPE_NAMES = new string[]{
                         "No camera",
@@ -28,7 +27,6 @@ namespace SYSALIO
                         "OEM",
                         "TEST",
                         "DICAM PRO",
-                        "Long Exposure special",
                         "Long Exposure special",
                         "Long Exposure QE",
                         "Fast Exposure QE"
