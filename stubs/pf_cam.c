@@ -62,6 +62,14 @@ static void event_call(const char *name, void *event)
     mono_call(NULL, "System.Threading", "NativeEventCalls", name, 1, args);
 }
 
+/* Sets EVENT from a thread of its own that Mono knows only for that call: attached, detached
+ * and ended with it. */
+static void *event_set(void *event)
+{
+    event_call("SetEvent_internal", event);
+    return NULL;
+}
+
 static void *event_create(void)
 {
     unsigned char manual = 1, initial = 0;
@@ -136,8 +144,11 @@ static void *frame_thread(void *arg)
             write_pattern(cam, oldest->mem, oldest->size);
             oldest->status = (oldest->status & ~STAT_QUEUED) | STAT_DONE;
             oldest->queued = 0;
+            pthread_t setter;
+
             pthread_mutex_unlock(&cam->lock);
-            event_call("SetEvent_internal", event);
+            if (pthread_create(&setter, NULL, event_set, event) == 0)
+                pthread_join(setter, NULL);
             pthread_mutex_lock(&cam->lock);
         }
     }
