@@ -191,6 +191,18 @@ namespace CSharpDemo.Tests
         }
 
         [Fact]
+        public void ClosingWhileTheGrabThreadRunsStopsItAndClosesTheCamera()
+        {
+            Click("buttonOpen");
+            Click("buttonStart");
+            Click("buttonGrabThread");
+            form.Close();
+
+            Assert.Equal(IntPtr.Zero, Field<IntPtr>("my_hwnd"));
+            Assert.Equal(IntPtr.Zero, Camera.cameraHandle);
+        }
+
+        [Fact]
         public void AutoRangeSetsTheFramesMinAndMax()
         {
             OpenStartGrab();

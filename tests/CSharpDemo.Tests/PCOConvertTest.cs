@@ -50,13 +50,16 @@ namespace CSharpDemo.Tests
             return image;
         }
 
+        /// <summary>
+        /// Whether a converted 32-bit image is grey and not black.
+        /// </summary>
         static bool Grey(byte[] image)
         {
             for (int i = 0; i < image.Length; i += 4)
             {
                 if ((image[i] != image[i + 1]) || (image[i + 1] != image[i + 2])) return false;
             }
-            return true;
+            return image.Any(b => b != 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
