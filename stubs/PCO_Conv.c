@@ -65,6 +65,7 @@ static int convert(void *handle, int bytes, int color, int width, int height, co
                    unsigned char *out)
 {
     struct converter *c;
+    double rgb[3], gain[3];
     int stride = bytes == 3 ? (width * 3 + 3) & ~3 : width * bytes;
     int x, y, i;
 
@@ -72,6 +73,7 @@ static int convert(void *handle, int bytes, int color, int width, int height, co
         return PCO_CONV_ERR_VALUE;
     if ((c = lookup(handle)) == NULL)
         return PCO_CONV_ERR_HANDLE;
+    balance(&c->display, gain);
     for (y = 0; y < height; y++) {
         unsigned char *row = out + (long)y * stride;
 
@@ -79,10 +81,7 @@ static int convert(void *handle, int bytes, int color, int width, int height, co
             unsigned char *px = row + x * bytes;
 
             if (color) {
-                double rgb[3], gain[3];
-
                 mosaic(in, width, height, x, y, rgb);
-                balance(&c->display, gain);
                 for (i = 0; i < 3; i++)
                     px[2 - i] = scale(&c->display, rgb[i] * gain[i]);
             } else
