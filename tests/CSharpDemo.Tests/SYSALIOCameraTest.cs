@@ -23,7 +23,6 @@ namespace CSharpDemo.Tests
         SYSALIOBuffer OpenArmed()
         {
             Assert.Equal(0u, cam.Open(0));
-            cam.SetImageTimeout(200);
             Assert.Equal(0u, cam.ArmCamera());
             var buf = new SYSALIOBuffer(cam.cameraHandle);
             Assert.Equal(0u, buf.Allocate());
