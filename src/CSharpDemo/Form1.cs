@@ -1136,10 +1136,10 @@ namespace CSharpDemo
                 }
             }
 
-            thread_wait.Set();
             // A zero handle tells ShowImage and HandleScroll that the thread no longer owns the
             // bitmaps.
             my_hwnd = IntPtr.Zero;
+            thread_wait.Set();
         }
 
 
