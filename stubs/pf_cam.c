@@ -139,17 +139,15 @@ static void *frame_thread(void *arg)
             if (cam->buf[i].queued && (!oldest || cam->buf[i].queued < oldest->queued))
                 oldest = &cam->buf[i];
         if (oldest) {
-            void *event = oldest->event;
-
-            write_pattern(cam, oldest->mem, oldest->size);
-            oldest->status = (oldest->status & ~STAT_QUEUED) | STAT_DONE;
-            oldest->queued = 0;
             pthread_t setter;
 
-            pthread_mutex_unlock(&cam->lock);
-            if (pthread_create(&setter, NULL, event_set, event) == 0)
+            /* The event is set before the status says done, both under the lock, so nobody
+             * sees a done buffer whose event is not set yet. */
+            write_pattern(cam, oldest->mem, oldest->size);
+            if (pthread_create(&setter, NULL, event_set, oldest->event) == 0)
                 pthread_join(setter, NULL);
-            pthread_mutex_lock(&cam->lock);
+            oldest->status = (oldest->status & ~STAT_QUEUED) | STAT_DONE;
+            oldest->queued = 0;
         }
     }
     pthread_mutex_unlock(&cam->lock);
@@ -341,22 +339,24 @@ unsigned int FREE_BUFFER(struct camera *cam, int bufnr)
 unsigned int ADD_BUFFER_TO_LIST(struct camera *cam, int bufnr, int size, int offset, int data)
 {
     struct buffer *b;
-    void *event = NULL;
+    unsigned int res = 0;
 
     if (!valid(cam))
         return ERR_HANDLE;
     pthread_mutex_lock(&cam->lock);
     b = buffer_of(cam, bufnr);
-    if (b && size <= b->size) {
+    if (b == NULL)
+        res = ERR_BUFFER;
+    else if (size > b->size)
+        res = ERR_VALUE;
+    else {
+        /* The event is reset before the buffer is queued, so a frame can't land in between. */
+        event_call("ResetEvent_internal", b->event);
         b->status = STAT_QUEUED;
         b->queued = ++cam->serial;
-        event = b->event;
     }
     pthread_mutex_unlock(&cam->lock);
-    if (event == NULL)
-        return b ? ERR_VALUE : ERR_BUFFER;
-    event_call("ResetEvent_internal", event);
-    return 0;
+    return res;
 }
 
 static void unqueue(struct buffer *b)
