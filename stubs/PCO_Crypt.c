@@ -13,8 +13,7 @@ static struct {
 } apps[MAXAPP];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-/* NAME comes as the bytes of a string with no terminating 0, so it is read up to a 0 or a
- * character that is no printable ASCII. Returns the registration's number, or -1 when the table
+/* NAME is read up to its terminating 0 or a character that is no printable ASCII. Returns the registration's number, or -1 when the table
  * is full. */
 int PCO_SetAppNameHandle(const unsigned char *name, void *module)
 {

@@ -455,7 +455,7 @@ namespace CSharpDemo
 
                         buttonOpen.Text = "Close Camera";
 
-                        if (pcocam.IsColor == true)
+                        if ((pcocam.IsColor == true) && (pcoconv != null))
                         {
                             checkBoxColor.Enabled = true;
                         }
@@ -513,6 +513,7 @@ namespace CSharpDemo
             buttonGetDescription.Enabled = false;
             buttonAutoRange.Enabled = false;
             buttonSetup.Enabled = false;
+            checkBoxColor.Enabled = false;
 
             buttonOpen.Enabled = true;
         }
@@ -801,13 +802,17 @@ namespace CSharpDemo
                     pformat = System.Drawing.Imaging.PixelFormat.Format32bppRgb;
                 }
 
+                imagebmp.Dispose();
+                imagebmp_2.Dispose();
                 imagebmp = new Bitmap(pcobuf.Width, pcobuf.Height, pformat);
                 imagebmp_2 = new Bitmap(pcobuf.Width, pcobuf.Height, pformat);
 
                 Graphics g = Graphics.FromImage(imagebmp);
                 g.Clear(Color.Black);
+                g.Dispose();
                 g = Graphics.FromImage(imagebmp_2);
                 g.Clear(Color.Black); 
+                g.Dispose();
                 if (pcoconv != null)
                 {
                     pcoconv.set_sizes(pcobuf.Width, pcobuf.Height);
@@ -1310,6 +1315,7 @@ namespace CSharpDemo
 
                 }
             }
+            brr.Dispose();
 
 
             if (dispbmp == 0)

@@ -278,7 +278,7 @@ namespace LORVADOR
 				if(DialogLib != System.IntPtr.Zero)
 				{
 					// Characters outside ASCII become '?' in the bytes sent to the dialog.
-					byte[] barray = System.Text.Encoding.ASCII.GetBytes(caption);
+					byte[] barray = System.Text.Encoding.ASCII.GetBytes(caption + "\0");
 					return open_dialog_cam(act_board, hmain, m, barray);
 				}
 			}

@@ -83,7 +83,7 @@ namespace PCO_CONVERT
        private IntPtr coldlg_Handle = IntPtr.Zero;
        private IntPtr camera_Handle = IntPtr.Zero;
        private IntPtr parent = IntPtr.Zero;
-       private static int cryptnum = -1;
+       private int cryptnum = -1;
        private byte[] imagedata;
 
        public PCOConvert(IntPtr hcam)
@@ -106,8 +106,8 @@ namespace PCO_CONVERT
            Close();
        }
        /// <summary>
-       /// Returns the registration number, or a negative value on failure. The number is static,
-       /// and -1 means that nothing needs to be removed in Close.
+       /// Returns the registration number, or a negative value on failure. Each instance keeps its
+       /// own number, and -1 means that nothing needs to be removed in Close.
        /// </summary>
        public int InitCrypt(String name)
        {
@@ -116,7 +116,7 @@ namespace PCO_CONVERT
            IntPtr hm = IntPtr.Zero;
            hm = PCO_Crypt_Lib.GetModuleHandle(name);
 
-           byte[] ptr = Encoding.ASCII.GetBytes(name);
+           byte[] ptr = Encoding.ASCII.GetBytes(name + "\0");
            cryptnum = PCO_Crypt_Lib.SetAppNameHandle(ptr, hm);
 
            return cryptnum;
@@ -552,12 +552,12 @@ namespace PCO_CONVERT
                    return;
            }
            bpp_out = bpp;
+           set_sizes(width, height);
        }
 
        /// <summary>
        /// imagedata is sized only for the current bpp_out. The constructor calls this while bpp_out
-       /// is still 0, so nothing is allocated then. Call set_bpp before set_sizes, or SetDialogData
-       /// has no buffer to copy into.
+       /// is still 0, so nothing is allocated then; set_bpp calls it again for the new depth.
        /// </summary>
        public void set_sizes(Int32 Width,Int32 Height)
        {
@@ -565,17 +565,17 @@ namespace PCO_CONVERT
            height = Height;
            if (bpp_out == 8)
            {
-               imagedata = new byte[width * height * 4];
+               imagedata = new byte[width * height];
            }
            if (bpp_out == 24)
            {
-               // The next three lines compute width mod 4, and each row gets that many extra
-               // pixels. For example, width 641 gives 641/4*4 = 640, so dummy is 1 and the buffer
-               // is 642 * height * 3 bytes.
+               // The next three lines compute width mod 4, which is the number of bytes that pads
+               // a row of width * 3 bytes to a multiple of 4. For example, width 641 gives
+               // 641/4*4 = 640, so dummy is 1 and the buffer is (1923 + 1) * height bytes.
                Int32 dummy = width / 4;
                dummy = dummy * 4;
                dummy = width - dummy;  // check for 4 bytes alignement
-               imagedata = new byte[(width + dummy) * height * 3];
+               imagedata = new byte[(width * 3 + dummy) * height];
            }
            if (bpp_out == 32)
            {

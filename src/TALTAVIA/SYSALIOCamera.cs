@@ -308,6 +308,10 @@ namespace TALTAVIA
 
             // add buffer into list
             err = buf.Add();
+            if (err != 0)
+            {
+                return err;
+            }
 
             // send trigger signal
             err = SendTrigger();

@@ -98,6 +98,7 @@ namespace CSharpDemo.Tests
             Click("buttonOpen");
             Assert.Equal(IntPtr.Zero, Camera.cameraHandle);
             Assert.False(Field<Button>("buttonStart").Enabled);
+            Assert.False(Field<CheckBox>("checkBoxColor").Enabled);
             Assert.Equal("Open Camera", Field<Button>("buttonOpen").Text);
         }
 

@@ -65,7 +65,9 @@ namespace CSharpDemo.Tests
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void OpenAndClose()
         {
-            Open(32).Close();
+            PCOConvert conv = Open(32);
+            conv.InitCrypt("pf_cam");
+            conv.Close();
         }
 
         [Fact]
@@ -73,11 +75,28 @@ namespace CSharpDemo.Tests
         {
             OpenAndClose();
             PCOConvert conv = Open(32);
+            int cryptnum = conv.InitCrypt("pf_cam");
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
             Assert.Contains(Convert(conv, 4), b => b != 0);
+            // 0 only while the registration still stands.
+            Assert.Equal(0, PCO_Crypt_Lib.RemoveAppName(cryptnum));
             conv.Close();
+        }
+
+        [Fact]
+        public void DialogCopyHoldsTheConvertedImageAndNoMore()
+        {
+            Func<PCOConvert, int> copied = conv => ((byte[])typeof(PCOConvert).GetField("imagedata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(conv)).Length;
+            PCOConvert converter = Open(8);
+            Assert.Equal(W * H, copied(converter));
+
+            // Rows of 65 * 3 bytes are padded to 196.
+            converter.set_bpp(24);
+            converter.set_sizes(65, H);
+            Assert.Equal(196 * H, copied(converter));
+            converter.Close();
         }
 
         [Fact]
