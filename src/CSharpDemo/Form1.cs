@@ -596,11 +596,9 @@ namespace CSharpDemo
 
             if (m.Msg == WM_APP_conv_bw)
             {
-                PCO_ConvertStructures.PCO_ConvDlg_Message msg = new PCO_ConvertStructures.PCO_ConvDlg_Message();
-                Type type = msg.GetType();
                 // LParam points to a PCO_ConvDlg_Message, and GetLParam copies it into a managed
                 // struct.
-                msg = (PCO_ConvertStructures.PCO_ConvDlg_Message)m.GetLParam(type);
+                PCO_ConvertStructures.PCO_ConvDlg_Message msg = (PCO_ConvertStructures.PCO_ConvDlg_Message)m.GetLParam(typeof(PCO_ConvertStructures.PCO_ConvDlg_Message));
 
                 if (msg.wCommand == ID_DLG_CHANGED)
                 {
@@ -617,9 +615,7 @@ namespace CSharpDemo
 
             if (m.Msg == WM_APP_conv_col)
             {
-                PCO_ConvertStructures.PCO_ConvDlg_Message msg = new PCO_ConvertStructures.PCO_ConvDlg_Message();
-                Type type = msg.GetType();
-                msg = (PCO_ConvertStructures.PCO_ConvDlg_Message)m.GetLParam(type);
+                PCO_ConvertStructures.PCO_ConvDlg_Message msg = (PCO_ConvertStructures.PCO_ConvDlg_Message)m.GetLParam(typeof(PCO_ConvertStructures.PCO_ConvDlg_Message));
 
                 unsafe
                 {
@@ -627,7 +623,7 @@ namespace CSharpDemo
                     {
                         // White balance works on the raw 16-bit frame in pcobuf.buf, which is the
                         // last single grab or the last frame the thread copied back.
-                        pcoconv.WhiteBalance((ushort*)(void*)(IntPtr)pcobuf.buf);
+                        pcoconv.WhiteBalance((ushort*)pcobuf.buf);
                         ShowImage();
                     }
                     if (msg.wCommand == ID_DLG_CHANGED)
@@ -1029,7 +1025,7 @@ namespace CSharpDemo
                             }
                             else
                             {
-                                pcoconv.Convert((ushort*)(void*)(IntPtr)buf, (byte*)pni.ToPointer());
+                                pcoconv.Convert((ushort*)buf, (byte*)pni.ToPointer());
                                 // The dialog reads pcobuf.buf, not the ring slot, so the frame is
                                 // copied there first. The copy uses 2 bytes per pixel, so 640 x
                                 // 480 gives 614,400 bytes.
@@ -1062,7 +1058,7 @@ namespace CSharpDemo
                             }
                             else
                             {
-                                pcoconv.Convert((ushort*)(void*)(IntPtr)buf, (byte*)pni.ToPointer());
+                                pcoconv.Convert((ushort*)buf, (byte*)pni.ToPointer());
                                 if (pcoconv.IsDlgOpen() == true)
                                 {
                                     // last image is needed for dialog, copy back in
@@ -1224,7 +1220,7 @@ namespace CSharpDemo
                     }
                     else
                     {
-                        pcoconv.Convert((ushort*)(void*)(IntPtr)pcobuf.buf, (byte*)pni.ToPointer());
+                        pcoconv.Convert((ushort*)pcobuf.buf, (byte*)pni.ToPointer());
                         if (pcoconv.IsDlgOpen() == true)
                         {
                             pcoconv.SetDialogData(pcobuf.buf, pni);

@@ -480,14 +480,14 @@ namespace PCO_CONVERT
                {
                    if (coldlg_Handle != IntPtr.Zero)
                    {
-                       PCO_Convert_Lib.PCO_SetDataToDialog(coldlg_Handle, width, height, (ushort*)(void*)bufin, data);
+                       PCO_Convert_Lib.PCO_SetDataToDialog(coldlg_Handle, width, height, (ushort*)bufin, data);
                    }
                }
                else
                {
                    if (bwdlg_Handle != IntPtr.Zero)
                    {
-                       PCO_Convert_Lib.PCO_SetDataToDialog(bwdlg_Handle, width, height, (ushort*)(void*)bufin, data);
+                       PCO_Convert_Lib.PCO_SetDataToDialog(bwdlg_Handle, width, height, (ushort*)bufin, data);
                    }
                }
            }
