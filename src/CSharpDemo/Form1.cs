@@ -27,8 +27,8 @@ namespace CSharpDemo
         /// </summary>
         const uint WM_APP_pic = 0x80C8;
         const int WM_APP_setup = 0x806E;
-        const int WM_APP_conv_bw = 0x8064;
-        const int WM_APP_conv_col = 0x8065;
+        const int WM_APP_conv_bw = PCOConvert.MSG_DIA_BW;
+        const int WM_APP_conv_col = PCOConvert.MSG_DIA_COL;
 
         const int ID_DLG_CLOSE = 1;
         const int ID_DLG_CHANGED = 2;

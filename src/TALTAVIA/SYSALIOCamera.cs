@@ -205,8 +205,7 @@ namespace TALTAVIA
             gain = 0;
             offset = 0;
             shift = 0;
-            // 0x31 is VIDEO (0x30) combined with SW_TRIGGER (1).
-            mode = 0x31;
+            mode = VIDEO | SW_TRIGGER;
             bit_pix = 12;
             // A stored 0 means binning 1 (see HorizontalBinning).
             hbin = vbin = 0;
